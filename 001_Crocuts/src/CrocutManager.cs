@@ -425,6 +425,12 @@ namespace Crocuts
                 Save();
             }
 
+            // A disposed manager reloads no more, so a later write of the file cannot reach its list.
+            if (disposing && crocutFileWatcher != null)
+            {
+                crocutFileWatcher.Dispose();
+            }
+
             Properties.Settings.Default.Save();
         }
     }
