@@ -198,11 +198,11 @@ namespace Crocuts
                 File.Move(Properties.Settings.LegacyXmlFile, Properties.Settings.XmlFile);
             }
 
-            // With no file, copy the defaults next to the entry assembly, or write the current
-            // list. The read below then has a file to open.
+            // With no file, the first Load copies the defaults next to the entry assembly; else the
+            // current list is written. The read below then has a file to open.
             if (!File.Exists(Properties.Settings.XmlFile))
             {
-                if (File.Exists(Properties.Settings.DefaultXmlFile))
+                if (crocutFileWatcher == null && File.Exists(Properties.Settings.DefaultXmlFile))
                 {
                     using (var reader = XmlReader.Create(Properties.Settings.DefaultXmlFile))
                     {
@@ -244,18 +244,23 @@ namespace Crocuts
                         }
                         else
                         {
+                            Exception mergeException = null;
                             dispatcher.Invoke(DispatcherPriority.Normal, (EventHandler)delegate
                             {
                                 try
                                 {
                                     ReloadCrocuts(loadedFile);
                                 }
-                                catch (Exception)
+                                catch (Exception mergeFailure)
                                 {
-
+                                    mergeException = mergeFailure;
                                 }
 
                             }, null, null);
+                            if (mergeException != null)
+                            {
+                                RenameXmlFile(mergeException);
+                            }
                         }
                     }
                 }
@@ -311,10 +316,17 @@ namespace Crocuts
         }
 
         /// <summary>
-        /// May run on the timer thread, the watcher thread or the caller's thread.
+        /// May be called on the timer thread, the watcher thread or the caller's thread. With a
+        /// dispatcher it runs on the dispatcher's thread, so no edit there changes the list mid-write.
         /// </summary>
         private void Save()
         {
+            if (dispatcher != null && !dispatcher.CheckAccess())
+            {
+                dispatcher.Invoke(DispatcherPriority.Normal, (EventHandler)delegate { Save(); }, null, null);
+                return;
+            }
+
             if (!Directory.Exists(Properties.Settings.WorkingFolder))
             {
                 Directory.CreateDirectory(Properties.Settings.WorkingFolder);
@@ -388,9 +400,9 @@ namespace Crocuts
         private void RenameXmlFile( Exception e)
         {
             FileInfo xmlFileInfo = new FileInfo(Properties.Settings.XmlFile);                        
-            // Crocuts.xml becomes Crocuts-yyyyMMddhhmmss.xml in the same folder, and its log is
+            // Crocuts.xml becomes Crocuts-yyyyMMddHHmmss.xml in the same folder, and its log is
             // that name plus ".log".
-            string destFilename = xmlFileInfo.Directory.FullName + "\\" + xmlFileInfo.Name.Substring(0, xmlFileInfo.Name.LastIndexOf(xmlFileInfo.Extension)) + "-" + DateTime.Now.ToString("yyyyMMddhhmmss", CultureInfo.InvariantCulture.DateTimeFormat) + xmlFileInfo.Extension;
+            string destFilename = xmlFileInfo.Directory.FullName + "\\" + xmlFileInfo.Name.Substring(0, xmlFileInfo.Name.LastIndexOf(xmlFileInfo.Extension)) + "-" + DateTime.Now.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture.DateTimeFormat) + xmlFileInfo.Extension;
             xmlFileInfo.MoveTo(destFilename);
             if (e != null)
             {
@@ -401,9 +413,13 @@ namespace Crocuts
                     writer.Close();
                 }
             }
-            // Starts again from an empty list. With the file moved away, Load seeds from the
-            // defaults or writes the empty list.
-            crocutFile = new CrocutFile();
+            // The first Load starts again from an empty list, which Load seeds from the defaults or
+            // writes. Later the list in memory, with its handlers and bound views, is kept and
+            // written to a new file, so a failed save loses no crocut.
+            if (crocutFileWatcher == null)
+            {
+                crocutFile = new CrocutFile();
+            }
             Load();
         }
 
@@ -425,10 +441,12 @@ namespace Crocuts
                 Save();
             }
 
-            // A disposed manager reloads no more, so a later write of the file cannot reach its list.
+            // A disposed manager reloads and saves no more, so a later write of the file cannot
+            // reach its list.
             if (disposing && crocutFileWatcher != null)
             {
                 crocutFileWatcher.Dispose();
+                saveTimer.Dispose();
             }
 
             Properties.Settings.Default.Save();

@@ -245,6 +245,7 @@ namespace Crocuts
                 {
                     // some process don't allow us to know if they are ready
                 }
+                p.Dispose();
             }
             else
             {

@@ -42,6 +42,26 @@ namespace Crocuts.Tests
         }
 
         [Fact]
+        public void KeepsTheListWhenTheFileCannotBeWritten()
+        {
+            Profile.WriteCrocuts(Settings.XmlFile, Profile.Crocut("Shortcut", "alpha", "", "/bin/true"));
+            using (var manager = new CrocutManager())
+            {
+                CrocutCollection crocuts = manager.Crocuts;
+
+                // Another program holds the file, so the save fails and the file is set aside.
+                using (new FileStream(Settings.XmlFile, FileMode.Open, FileAccess.Read, FileShare.None))
+                {
+                    manager.Find("alpha").Note = "changed";
+                    Assert.True(Profile.WaitFor(() => Directory.GetFiles(Settings.WorkingFolder, "Crocuts-*.xml.log").Length == 1));
+                }
+
+                Assert.Same(crocuts, manager.Crocuts);
+                Assert.True(Profile.WaitFor(() => Saved.Contains("changed")));
+            }
+        }
+
+        [Fact]
         public void MergesAFileWrittenFromOutside()
         {
             Profile.WriteCrocuts(Settings.XmlFile, Profile.Crocut("Shortcut", "same", "kept", "/bin/true") + Profile.Crocut("Shortcut", "edited", "before", "/bin/true") + Profile.Crocut("Shortcut", "gone", "", "/bin/true"));

@@ -27,6 +27,9 @@ namespace Crocuts.Sqm
         // Default/Shared SQM Manager
         private static SqmSessionManager defaultSessionManager;
 
+        // Held while the session is read or written, and while the upload timer replaces it
+        private static readonly object sessionLock = new object();
+
         /// <summary>
         ///  Initializes static members of the <see cref="SqmSessionManager"/> class.
         /// </summary>
@@ -130,9 +133,12 @@ namespace Crocuts.Sqm
             // Enabled is tested first, so while recording is disabled Default is never touched and
             // the manager is not created. The indexer yields null for ids not registered in
             // InitializeSQMSession.
-            if (Enabled && Default.Session[(uint)dataPoint] != null)
+            lock (sessionLock)
             {
-                Default.Session[(uint)dataPoint].AddToStream(1, (uint)commandId);
+                if (Enabled && Default.Session[(uint)dataPoint] != null)
+                {
+                    Default.Session[(uint)dataPoint].AddToStream(1, (uint)commandId);
+                }
             }
         }
 
@@ -153,10 +159,13 @@ namespace Crocuts.Sqm
         /// <param name="value">The value to set.</param>
         public static void SetValue(DataPoint dataPoint, int value)
         {
-            if (Default.Session[(uint)dataPoint] != null)
+            lock (sessionLock)
             {
-                // A negative value wraps when cast. For example, -1 becomes 4294967295.
-                Default.Session[(uint)dataPoint].SetValue((uint)value);
+                if (Default.Session[(uint)dataPoint] != null)
+                {
+                    // A negative value wraps when cast. For example, -1 becomes 4294967295.
+                    Default.Session[(uint)dataPoint].SetValue((uint)value);
+                }
             }
         }
 
@@ -242,8 +251,11 @@ namespace Crocuts.Sqm
         {
             // The previous session is disposed before its replacement is created. UploadUrl and
             // the handler are set before UploadAsync so completion is not missed.
-            this.CloseSQMSessions();
-            this.StartNewSQMSession();
+            lock (sessionLock)
+            {
+                this.CloseSQMSessions();
+                this.StartNewSQMSession();
+            }
 
             this.Session.UploadUrl = Crocuts.Properties.Settings.Default.SqmUploadUrl;
 
@@ -300,10 +312,11 @@ namespace Crocuts.Sqm
         /// <param name="disposing">Specifier whether it should actually dispose or not.</param>
         private void Dispose(bool disposing)
         {
-            // From the finalizer, disposing is false and Session is left alone, since it may
-            // already have been finalized.
+            // From the finalizer, disposing is false and Session and the timer are left alone,
+            // since they may already have been finalized.
             if (disposing)
             {
+                this.UploadTimer.Dispose();
                 this.CloseSQMSessions();
             }
 
