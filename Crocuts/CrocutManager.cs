@@ -9,7 +9,6 @@ using System.Windows.Threading;
 using System.Timers;
 using System.Xml;
 using System.Xml.Serialization;
-using Crocuts;
 
 namespace Crocuts
 {
@@ -220,7 +219,7 @@ namespace Crocuts
 
                 try
                 {                
-                    var loadedFile= new CrocutFile();                
+                    CrocutFile loadedFile;
                     using (var reader = XmlReader.Create(Properties.Settings.XmlFile))
                     {
                         loadedFile = serializer.Deserialize(reader) as CrocutFile;

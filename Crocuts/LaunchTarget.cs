@@ -283,17 +283,13 @@ namespace Crocuts
                             return ShellIconHelper.GetAssociatedIcon(result, large);
                         }
 
-                        Uri icon = result;
-                        bool requestedBigIcon = large;
                         // The web icon may arrive later. The callback raises both names so
                         // bindings read the getters again, which call GetIcon once more.
-                        BitmapFrame bmpIcon = WebIconHelper.GetWebIcon(icon, requestedBigIcon, (sender, e) =>
+                        return WebIconHelper.GetWebIcon(result, large, (sender, e) =>
                         {
                             OnPropertyChanged("Icon");
                             OnPropertyChanged("SmallIcon");
                         });
-
-                        return bmpIcon;
                     default:
                         return ShellIconHelper.DefaultIcon;
                 }
