@@ -265,27 +265,27 @@ namespace Crocuts
         /// <returns>The icon associated with the command</returns>
         private BitmapFrame GetIcon(bool large)
         {
-            Uri result;
+            Uri uri;
             try
             {
                 // does it look like an url
-                result = new Uri(Command);
+                uri = new Uri(Command);
                 // Relative paths and other strings that are not absolute URIs throw and fall to
                 // the default icon. A local path parses as a file URI with a Basic host. A UNC
                 // path has a DNS host and IsUnc set. IP-address hosts fall to the default case.
-                switch (result.HostNameType)
+                switch (uri.HostNameType)
                 {
                     case UriHostNameType.Basic:
-                        return ShellIconHelper.GetAssociatedIcon(result, large);
+                        return ShellIconHelper.GetAssociatedIcon(uri, large);
                     case UriHostNameType.Dns:
-                        if (result.IsUnc)
+                        if (uri.IsUnc)
                         {
-                            return ShellIconHelper.GetAssociatedIcon(result, large);
+                            return ShellIconHelper.GetAssociatedIcon(uri, large);
                         }
 
                         // The web icon may arrive later. The callback raises both names so
                         // bindings read the getters again, which call GetIcon once more.
-                        return WebIconHelper.GetWebIcon(result, large, (sender, e) =>
+                        return WebIconHelper.GetWebIcon(uri, large, (sender, e) =>
                         {
                             OnPropertyChanged("Icon");
                             OnPropertyChanged("SmallIcon");

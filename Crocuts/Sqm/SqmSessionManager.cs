@@ -228,11 +228,11 @@ namespace Crocuts.Sqm
             productVersion |= (uint)appVersion.Minor;
 
             // Build the second value - Build(16bits) | Revision(16 bits)
-            uint obgtBuild = (uint)appVersion.Build;
-            obgtBuild <<= 16;
-            obgtBuild |= (uint)appVersion.Revision;
+            uint buildAndRevision = (uint)appVersion.Build;
+            buildAndRevision <<= 16;
+            buildAndRevision |= (uint)appVersion.Revision;
 
-            this.Session.SetAppVersion(productVersion, obgtBuild);
+            this.Session.SetAppVersion(productVersion, buildAndRevision);
         }
 
         /// <summary>
